@@ -31,6 +31,8 @@ public class Host
             lines.CompleteAdding();
         }) { IsBackground = true }.Start();
 
+        // Commands typed or piped before the first frame (such as "net off") come first.
+        if (lines.TryTake(out string first, 1000)) Console.Write(host.Execute(first));
         while (!Engine.Quitting)
         {
             if (lines.TryTake(out string line)) Console.Write(host.Execute(line));
@@ -42,6 +44,7 @@ public class Host
     /// <summary>Starts the game at the Splash scene.</summary>
     public Host()
     {
+        Engine.Reset();
         Engine.SceneBuilder = Scenes.Build;
         Engine.LoadScene("Splash");
     }
@@ -122,7 +125,8 @@ public class Host
 
     static void Show(GameObject go, StringBuilder sb)
     {
-        if (!go.activeInHierarchy) return;
+        // A popup scaled down to nothing shows nothing.
+        if (!go.activeInHierarchy || go.transform.localScale.x == 0) return;
         string name = go.name;
         var text = go.GetComponent<Text>();
         var tmp = go.GetComponent<TMP_Text>();

@@ -59,6 +59,22 @@ namespace UnityEngine
 
         public static void PressKey(KeyCode key) => keys.Add(key);
 
+        /// <summary>A new run: every object goes (persistent ones too) and the run's state is cleared.</summary>
+        public static void Reset()
+        {
+            foreach (var go in objects.ToList())
+                if (go.transform.parent == null) Object.DestroyNow(go);
+            coroutines.Clear();
+            destroys.Clear();
+            keys.Clear();
+            sceneToLoad = null;
+            Quitting = false;
+            PlayerPrefs.ints.Clear();
+            Screen.fullScreen = false;
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            lock (Log) Log.Clear();
+        }
+
         internal static void Safe(Action call)
         {
             try { call(); }
@@ -130,6 +146,7 @@ namespace UnityEngine
             GameObject source = original is Component c ? c.gameObject : (GameObject)(Object)original;
             var map = new Dictionary<Object, Object>();
             GameObject copy = CloneTree(source, parent, map);
+            copy.name += "(Clone)";
             foreach (var pair in map.ToList())
                 if (pair.Value is Component comp) Remap(comp, map);
             if (!Engine.building && copy.activeInHierarchy) copy.Wake();
@@ -444,7 +461,7 @@ namespace UnityEngine
     /// <summary>Values kept for the run.</summary>
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, int> ints = new Dictionary<string, int>();
+        internal static readonly Dictionary<string, int> ints = new Dictionary<string, int>();
         public static int GetInt(string key, int defaultValue = 0) => ints.TryGetValue(key, out int v) ? v : defaultValue;
         public static void SetInt(string key, int value) => ints[key] = value;
         public static void DeleteKey(string key) => ints.Remove(key);

@@ -1,6 +1,8 @@
 // Stand-in for the game's server: plain and in memory, HTTP and Socket.IO on one port, with only
 // the endpoints and events the game scripts use. Not the real server.
-// Settings: PORT (3000), BIDDING_SECONDS (20), PHASE_SECONDS (3), WINNING_NUMBER (unset: random 0-9).
+// Settings: PORT (3000), BIDDING_SECONDS (20), PHASE_SECONDS (3), WINNING_NUMBER (unset: random 0-9),
+// STATE_FILE (unset: accounts live only as long as the process; set: kept there across restarts).
+const fs = require("fs");
 const http = require("http");
 const crypto = require("crypto");
 const { Server } = require("socket.io");
@@ -11,10 +13,20 @@ const PHASE_SECONDS = Number(process.env.PHASE_SECONDS || 3);
 const MULTIPLIER = 9;
 const START_COINS = 1000;
 
+const STATE_FILE = process.env.STATE_FILE;
 const users = new Map(); // email -> user
 const tokens = new Map(); // token -> user
+if (STATE_FILE && fs.existsSync(STATE_FILE)) {
+  const state = JSON.parse(fs.readFileSync(STATE_FILE, "utf8"));
+  state.users.forEach((u) => users.set(u.email, u));
+  Object.entries(state.tokens).forEach(([token, email]) => tokens.set(token, users.get(email)));
+}
 
 function send(res, code, body) {
+  if (STATE_FILE) {
+    const saved = { users: [...users.values()], tokens: Object.fromEntries([...tokens].map(([t, u]) => [t, u.email])) };
+    fs.writeFileSync(STATE_FILE, JSON.stringify(saved));
+  }
   res.writeHead(code, { "Content-Type": "application/json" });
   res.end(JSON.stringify(body));
 }
