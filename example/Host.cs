@@ -142,7 +142,8 @@ public class Host
         if (slider != null) sb.AppendLine($"{name} [slider {slider.value:0.00}]");
         if (dropdown != null) sb.AppendLine($"{name} [dropdown {dropdown.value}]");
         var image = go.GetComponent<Image>();
-        if (image != null && button == null) sb.AppendLine($"{name} [image {image.sprite?.name}] {go.transform.localEulerAngles.z:0}°");
+        float turn = go.transform.localEulerAngles.z;
+        if (image != null && button == null) sb.AppendLine($"{name} [image {image.sprite?.name}]" + (turn == 0 ? "" : $" turned {turn:0}°"));
         foreach (var child in go.transform.Children.ToList()) Show(child.gameObject, sb);
     }
 }

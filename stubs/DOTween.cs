@@ -12,7 +12,7 @@ namespace DG.Tweening
 
     public enum Ease { Linear, OutQuad, OutQuart, OutBack, InBack }
 
-    public enum ShakeRandomnessMode { Full, Harmonic }
+    public enum ShakeRandomnessMode { Full }
 
     public abstract class Tween
     {

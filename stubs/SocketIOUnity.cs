@@ -5,7 +5,7 @@ using SocketIOClient;
 
 public class SocketIOUnity : SocketIO
 {
-    public enum UnityThreadScope { Update, LateUpdate, FixedUpdate }
+    public enum UnityThreadScope { Update }
 
     public SocketIOUnity(Uri uri, SocketIOOptions options, UnityThreadScope scope = UnityThreadScope.Update) : base(uri, options) { }
 

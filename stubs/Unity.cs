@@ -42,7 +42,7 @@ namespace UnityEngine
         }
 
         /// <summary>Runs the builder with waking held back, then wakes what it made.</summary>
-        public static void Build(Action build)
+        internal static void Build(Action build)
         {
             building = true;
             try { build(); } finally { building = false; }
@@ -127,8 +127,6 @@ namespace UnityEngine
     {
         public string name;
         internal bool destroyed;
-
-        public override string ToString() => name;
 
         public static bool operator ==(Object a, Object b)
         {
@@ -334,7 +332,6 @@ namespace UnityEngine
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         object waiting;
         float resumeAt;
-        internal bool done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
 
@@ -343,7 +340,6 @@ namespace UnityEngine
             if (!Engine.coroutines.Contains(this)) return;
             if (waiting is WaitForSeconds && Time.time < resumeAt) return;
             if (waiting is AsyncOperation op && !op.isDone) return;
-            if (waiting is Coroutine inner && !inner.done) return;
             waiting = null;
             while (stack.Count > 0)
             {
@@ -357,7 +353,6 @@ namespace UnityEngine
                 if (current is WaitForSeconds w) resumeAt = Time.time + w.seconds;
                 return;
             }
-            done = true;
             Engine.coroutines.Remove(this);
         }
     }

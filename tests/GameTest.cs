@@ -57,7 +57,11 @@ public sealed class Server : IDisposable
         process.WaitForExit();
     }
 
-    public void Dispose() => Stop();
+    public void Dispose()
+    {
+        Stop();
+        File.Delete(state);
+    }
 
     /// <summary>An account made straight on the server; returns its email.</summary>
     public static string Register()
