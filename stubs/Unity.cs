@@ -69,6 +69,7 @@ namespace UnityEngine
             keys.Clear();
             sceneToLoad = null;
             Quitting = false;
+            lastFrame = (float)clock.Elapsed.TotalSeconds;
             PlayerPrefs.ints.Clear();
             Screen.fullScreen = false;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -90,7 +91,8 @@ namespace UnityEngine
         public static void Frame()
         {
             float now = (float)clock.Elapsed.TotalSeconds;
-            Time.deltaTime = now - lastFrame;
+            // As in Unity, a long gap between frames counts as at most a third of a second.
+            Time.deltaTime = Math.Min(now - lastFrame, 1f / 3);
             Time.time = now;
             lastFrame = now;
             Input.down = new HashSet<KeyCode>(keys);

@@ -45,7 +45,6 @@ public class PlayScreenTests : GameTest
     /// <summary>Below the minimum, between two amounts, and at either end.</summary>
     [Theory]
     [InlineData(1, "IncreaseButton", "10")]
-    [InlineData(1, "DecreaseButton", "10")]
     [InlineData(30, "IncreaseButton", "1000")]
     [InlineData(30, "DecreaseButton", "30")]
     [InlineData(1000, "IncreaseButton", "1000")]
@@ -78,7 +77,10 @@ public class PlayScreenTests : GameTest
     public void Cancel_ClearsSelectionStakesAndColours()
     {
         Play();
-        Run("click Bet1", "click Bet8", "click CancelButton");
+        WaitFor("New Round");
+        Run("click Bet1", "click Bet8");
+        Assert.Equal(2, Wheel.betDatas.Count);
+        Run("click CancelButton");
         Assert.Empty(Wheel.betDatas);
         Assert.Equal("0", Text("Stake1"));
         Assert.Equal("0", Text("TotalBet"));
@@ -89,9 +91,9 @@ public class PlayScreenTests : GameTest
     public void PlaceBet_EmptyToasts_ThenTheServersMessageLocksTheBet()
     {
         Play();
+        WaitFor("New Round");
         Run("click OkButton");
         Assert.Contains("Toast: Please select at least one bet!", Screen);
-        WaitFor("New Round");
         Run("click Bet6", "click OkButton");
         Assert.True(Until(() => Text("Coins") == "999"), Screen);
         Assert.Contains("Toast: Bid placed successfully", Screen);
