@@ -55,7 +55,7 @@ public class Host
         Thread.Sleep((int)(FrameSeconds * 1000));
     }
 
-    public void Wait(float seconds)
+    void Wait(float seconds)
     {
         var until = DateTime.UtcNow.AddSeconds(seconds);
         do Frame(); while (DateTime.UtcNow < until && !Engine.Quitting);

@@ -89,7 +89,6 @@ namespace DG.Tweening
 
         internal override void Goto(float t)
         {
-            started = true;
             foreach (var (at, tween) in items)
                 if (t >= at) tween.Goto(t - at);
         }

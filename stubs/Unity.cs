@@ -412,7 +412,7 @@ namespace UnityEngine
         public static void LogError(object message) => Engine.AddLog("Error: " + message);
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -422,7 +422,7 @@ namespace UnityEngine
         public static void Quit() => Engine.Quit();
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public enum FullScreenMode { FullScreenWindow, Windowed }
 
     public static class SleepTimeout { public const int NeverSleep = -1; }
 
@@ -434,7 +434,7 @@ namespace UnityEngine
         public static FullScreenMode fullScreenMode = FullScreenMode.Windowed;
     }
 
-    public enum KeyCode { None, Space, Return, Escape, Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9, KeypadEnter, F11 }
+    public enum KeyCode { Space, Escape, Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9, KeypadEnter, F11 }
 
     public static class Input
     {
@@ -607,7 +607,7 @@ namespace UnityEngine.Networking
     /// <summary>Real HTTP through HttpClient.</summary>
     public class UnityWebRequest
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         readonly string url, method;
