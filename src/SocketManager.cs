@@ -182,12 +182,15 @@ public class SocketManager : MonoBehaviour
             Debug.Log("🔴 Disconnected from Socket.IO server: " + e);
 
             // The loading page covers the game until welcome or OnReconnected hides it.
+            // SocketIOClient reconnects by itself after a lost transport; a second ConnectAsync
+            // would race it, so only a session the server ended is connected again here.
             mainThreadActions.Enqueue(() =>
             {
                 playManager.loaddingPage.SetActive(true);
 
                 Debug.Log("📡 Attempting auto reconnect...");
-                socket.ConnectAsync();
+                if (e == DisconnectReason.IOServerDisconnect)
+                    socket.ConnectAsync();
             });
         };
 
