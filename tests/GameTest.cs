@@ -22,7 +22,7 @@ public sealed class Server : IDisposable
     public Server()
     {
         Console.SetOut(TextWriter.Null); // the game's log is read from Engine.Log
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
         listener.Start();
         port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
@@ -41,7 +41,6 @@ public sealed class Server : IDisposable
         info.Environment["WINNING_NUMBER"] = WinningNumber.ToString();
         info.Environment["STATE_FILE"] = state;
         process = Process.Start(info);
-        process.OutputDataReceived += (s, e) => { };
         process.BeginOutputReadLine();
         for (int i = 0; i < 100; i++)
         {
