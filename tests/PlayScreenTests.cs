@@ -188,6 +188,8 @@ public class PlayScreenTests : GameTest
         server.Stop();
         Assert.True(Until(() => Count("Disconnected from Socket.IO server") == 1));
         Assert.True(Until(() => Obj("LoadingPage").activeSelf, 2));
+        // SocketIOClient reports a reconnection only after a failed attempt, so stay down past the first one
+        Run("wait 2");
         server.Start();
         WaitFor("Data refreshed after reconnect", 20);
         Assert.False(Obj("LoadingPage").activeSelf);
