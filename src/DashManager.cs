@@ -111,7 +111,7 @@ public class DashManager : MonoBehaviour
             yield break;
         }
 
-        UnityWebRequest www = UnityWebRequest.Get(url);
+        using UnityWebRequest www = UnityWebRequest.Get(url);
         www.SetRequestHeader("Authorization", "Bearer " + token);
 
         yield return www.SendWebRequest();
@@ -136,8 +136,7 @@ public class DashManager : MonoBehaviour
         {
             Debug.LogError("❌ LOGIN FAILED → " + www.error);
 
-            // Both branches show the same popup. Its retry always re-runs the profile fetch, even
-            // when the failure came from another request.
+            // Both branches show the same popup. Its retry re-runs the profile fetch.
             if (www.error.Contains("timed out"))
             {
                 // Show timeout popup
@@ -217,7 +216,7 @@ public class DashManager : MonoBehaviour
             yield break;
         }
 
-        UnityWebRequest www = UnityWebRequest.Delete(url);
+        using UnityWebRequest www = UnityWebRequest.Delete(url);
         www.SetRequestHeader("Authorization", "Bearer " + token);
 
         yield return www.SendWebRequest();
@@ -240,17 +239,17 @@ public class DashManager : MonoBehaviour
         {
             Debug.LogError("❌ ACCOUNT DELETE FAILED → " + www.error);
 
-            // Every failure, not only a timeout, shows the timeout popup, and its retry fetches
-            // the profile rather than deleting again.
+            // Every failure, not only a timeout, shows the timeout popup, and its retry deletes
+            // again.
             if (www.error.Contains("timed out"))
             {
                 // Show timeout popup
-                ShowTimeoutPopup();
+                ShowTimeoutPopup(DelateAccount);
             }
             else
             {
                 // Handle other network errors
-                ShowTimeoutPopup();
+                ShowTimeoutPopup(DelateAccount);
             }
         }
 
@@ -341,13 +340,14 @@ public class DashManager : MonoBehaviour
         SceneManager.LoadScene("Play");
     }
 
-    private void ShowTimeoutPopup()
+    private void ShowTimeoutPopup(System.Action retry = null)
     {
         GameObject popupObj = Instantiate(GS.instance.timeoutPopupPrefab, transform);
         TimeoutPopup popup = popupObj.GetComponent<TimeoutPopup>();
         popup.SetMessage("Request Timed Out!\nPlease check your internet and try again.");
-        // Retry reads the token at click time, not when the popup was created.
-        popup.onRetry = () => { CallGetProfileAPI(GS.instance.loginData.token); };
+        // Retry reads the token at click time, not when the popup was created. Without a retry of
+        // its own, it fetches the profile.
+        popup.onRetry = retry ?? (() => { CallGetProfileAPI(GS.instance.loginData.token); });
     }
 }
 

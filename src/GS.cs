@@ -60,14 +60,16 @@ public class GS : MonoBehaviour
             {
                 Application.runInBackground = true;
 
-                // The Android Java bridge only works on an Android player; in other builds this
-                // path would fail when reached.
+                // The Android Java bridge only works on an Android player, so other builds skip it.
+#if UNITY_ANDROID && !UNITY_EDITOR
                 AndroidJavaObject currentActivity = null;
                 using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 {
                     currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
                 }
                 currentActivity.Call<bool>("moveTaskToBack", true);
+                currentActivity.Dispose();
+#endif
             }
             else
             {

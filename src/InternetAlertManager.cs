@@ -112,5 +112,8 @@ public class InternetAlertManager : MonoBehaviour
 
         reconnectButtonTransform.DOScale(0f, 0.18f)
                                 .SetEase(Ease.InBack);
+
+        // Gone just after the longest scale-out (0.22 s), so no hidden popup is left behind.
+        Destroy(gameObject, 0.25f);
     }
 }

@@ -43,6 +43,8 @@ public class LoadingManager : MonoBehaviour
     {
         loading = false;
         loadingText.gameObject.SetActive(false);
+        // A coroutine still waiting would run on beside the next ShowLoading's.
+        StopAllCoroutines();
     }
 
     IEnumerator AnimateDots()

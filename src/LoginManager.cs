@@ -59,8 +59,9 @@ public class LoginManager : MonoBehaviour
 
     void Update()
     {
-        // Only the keypad Enter key submits; the main Return key does not.
-        if (Input.GetKeyDown(KeyCode.KeypadEnter))
+        // Only the keypad Enter key submits; the main Return key does not. Like the button, it is
+        // blocked while the loading page covers the form.
+        if (Input.GetKeyDown(KeyCode.KeypadEnter) && !dashManager.loaddingPage.activeSelf)
         {
             OnEnterClicked();
         }
@@ -189,7 +190,7 @@ public class LoginManager : MonoBehaviour
         byte[] body = System.Text.Encoding.UTF8.GetBytes(jsonBody);
 
         // Create request
-        UnityWebRequest www = new UnityWebRequest(url, "POST");
+        using UnityWebRequest www = new UnityWebRequest(url, "POST");
         www.uploadHandler = new UploadHandlerRaw(body);
         www.downloadHandler = new DownloadHandlerBuffer();
 

@@ -90,9 +90,9 @@ public class PlayManager : MonoBehaviour
                 }
             }
 
-            // Space claims winnings even when betting is closed, and even while the take button is
-            // disabled.
-            if (Input.GetKeyDown(KeyCode.Space))
+            // Space claims winnings even when betting is closed, but not while the take button is
+            // disabled, so a pending claim is not sent again.
+            if (Input.GetKeyDown(KeyCode.Space) && takeButton.interactable)
             {
                 OnTakeClicked();
             }
@@ -187,7 +187,7 @@ public class PlayManager : MonoBehaviour
 
         byte[] bodyRaw = Encoding.UTF8.GetBytes(json);
 
-        UnityWebRequest www = new UnityWebRequest(url, "POST");
+        using UnityWebRequest www = new UnityWebRequest(url, "POST");
         www.uploadHandler = new UploadHandlerRaw(bodyRaw);
         www.downloadHandler = new DownloadHandlerBuffer();
 
@@ -310,7 +310,7 @@ public class PlayManager : MonoBehaviour
         string url = GS.instance.URL + GS.instance.URLEndPoint + "api/users/claim-winnings";
 
 
-        UnityWebRequest www = UnityWebRequest.PostWwwForm(url, "");
+        using UnityWebRequest www = UnityWebRequest.PostWwwForm(url, "");
         www.SetRequestHeader("Authorization", "Bearer " + token);
 
         yield return www.SendWebRequest();
@@ -344,7 +344,7 @@ public class PlayManager : MonoBehaviour
         // Unlike the other endpoints, this URL does not include URLEndPoint.
         string url = GS.instance.URL + "api/users/profile";
 
-        UnityWebRequest www = UnityWebRequest.Get(url);
+        using UnityWebRequest www = UnityWebRequest.Get(url);
         www.SetRequestHeader("Authorization", "Bearer " + token);
 
         yield return www.SendWebRequest();
@@ -405,7 +405,7 @@ public class PlayManager : MonoBehaviour
         string url = GS.instance.URL + GS.instance.URLEndPoint + "api/users/winning-balance";
         Debug.Log("urlurlurl" + url);
 
-        UnityWebRequest www = UnityWebRequest.Get(url);
+        using UnityWebRequest www = UnityWebRequest.Get(url);
         www.SetRequestHeader("Authorization", "Bearer " + token);
 
         yield return www.SendWebRequest();

@@ -54,11 +54,12 @@ public class RegistrationManager : MonoBehaviour
     }
 
      /// <summary>
-     /// Keypad Enter submits the form, going through the same validation as the button.
+     /// Keypad Enter submits the form, going through the same validation as the button, and is
+     /// blocked like it while the loading page covers the form.
      /// </summary>
      void Update ()
      {
-         if(Input.GetKeyDown(KeyCode.KeypadEnter))
+         if(Input.GetKeyDown(KeyCode.KeypadEnter) && !dashManager.loaddingPage.activeSelf)
          {
 
              OnRegisterClicked();
@@ -201,7 +202,7 @@ void cleareFilds()
               "\",\"deviceId\":\"" + deviceId + "\"}";
         byte[] bodyRaw = Encoding.UTF8.GetBytes(json);
 
-        UnityWebRequest www = new UnityWebRequest(url, "POST");
+        using UnityWebRequest www = new UnityWebRequest(url, "POST");
         www.uploadHandler = new UploadHandlerRaw(bodyRaw);
         www.downloadHandler = new DownloadHandlerBuffer();
         www.SetRequestHeader("Content-Type", "application/json");

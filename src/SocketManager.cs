@@ -549,8 +549,9 @@ public class SocketManager : MonoBehaviour
                         newBet.bidNumber = b.bidNumber;
                         newBet.amount = b.amount;
 
-                        // Appended without clearing betDatas, so a repeated response adds the same
-                        // bids again.
+                        // Replaces any entry for the same number, so a repeated response does not
+                        // add the same bids again.
+                        playManager.wheelManager.betDatas.RemoveAll(x => x.bidNumber == b.bidNumber);
                         playManager.wheelManager.betDatas.Add(newBet);
                     }
 

@@ -326,6 +326,8 @@ namespace UnityEngine
             c.Step();
             return c;
         }
+
+        public void StopAllCoroutines() => Engine.coroutines.RemoveAll(c => c.owner == this);
     }
 
     public class Coroutine
@@ -605,7 +607,7 @@ namespace UnityEngine.Networking
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     /// <summary>Real HTTP through HttpClient.</summary>
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
@@ -631,6 +633,8 @@ namespace UnityEngine.Networking
         }
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
+
+        public void Dispose() { }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

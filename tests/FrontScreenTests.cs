@@ -31,7 +31,9 @@ public class FrontScreenTests : GameTest
         Assert.False(Get<Button>("ReconnectButton").interactable);
         Run("wait 1");
         Assert.Contains("LoadingBar", Screen);
-        Run("net on", "click ReconnectButton", "wait 1.5");
+        Run("net on", "click ReconnectButton", "wait 0.5");
+        Assert.DoesNotContain(Engine.Objects, o => o.name == "InternetAlertPopup(Clone)");
+        Run("wait 1");
         Assert.Contains("AccountInput", Screen);
     }
 

@@ -156,7 +156,7 @@ public class PlayScreenTests : GameTest
     [Fact]
     public void PreviousBid_ShownAfterARoundWithABid_ReplaysThoseNumbers()
     {
-        Play();
+        var play = Play();
         WaitFor("New Round");
         Run("click Bet7", "click OkButton");
         WaitFor("IsCheckLastBid: True");
@@ -165,6 +165,9 @@ public class PlayScreenTests : GameTest
         Run("click PreviousBidButton");
         Assert.True(Until(() => Text("Stake7") == "1"), Screen);
         Assert.Equal("green", Sprite("Bet7"));
+        // The same answer again (as after a reconnect) does not add the bid twice
+        play.socketManager.GetUserLastBid();
+        WaitFor("Last Bid Response Parsed");
         Assert.Equal(7, Wheel.betDatas.Single().bidNumber);
         Run("click OkButton");
         WaitFor("BID SUCCESS");
@@ -197,5 +200,10 @@ public class PlayScreenTests : GameTest
         Assert.True(Until(() => Count("Current Phase") == 1));
         string phase = Engine.Log.Last(l => l.Contains("Current Phase")).Split("→ ")[1];
         Assert.Equal(phase == "bidding", play.isCanBet);
+        // A manual disconnect holds: nothing connects again
+        int connected = Count("Connected to Socket.IO server");
+        play.socketManager.Disconnect();
+        Run("wait 3");
+        Assert.Equal(connected, Count("Connected to Socket.IO server"));
     }
 }
