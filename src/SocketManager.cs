@@ -169,7 +169,6 @@ public class SocketManager : MonoBehaviour
 
 
         socket.JsonSerializer = new NewtonsoftJsonSerializer();
-        socket.JsonSerializer = new NewtonsoftJsonSerializer();
 
 
         socket.OnConnected += (sender, e) =>
@@ -588,8 +587,8 @@ public class SocketManager : MonoBehaviour
         }
 
         Debug.Log("📤 Sending getUserLastBid...");
-        string getLastTenEvent =$"{GS.instance.eventStartPoint}getUserLastBid";
-        socket.Emit(getLastTenEvent);
+        string getUserLastBid =$"{GS.instance.eventStartPoint}getUserLastBid";
+        socket.Emit(getUserLastBid);
     }
 
     public void SetPreviousBids(int[] numbers)
