@@ -138,8 +138,7 @@ public class PlayManager : MonoBehaviour
         // Checked again here because this is public and can be called without going through BetOk.
         if (wheelManager.betDatas.Count > 0)
         {
-            string tokenn = GS.instance.loginData.token;
-            StartCoroutine(PlaceBidAPI(tokenn));
+            StartCoroutine(PlaceBidAPI(GS.instance.loginData.token));
         }
     }
 
@@ -200,14 +199,14 @@ public class PlayManager : MonoBehaviour
         {
             Debug.Log("✔ BID SUCCESS → " + www.downloadHandler.text);
 
-            string json1 = www.downloadHandler.text;
+            string responseText = www.downloadHandler.text;
 
             // Reads the text of the first "message" field by plain string search, so the message
             // cannot contain an escaped quote. If the key is absent, IndexOf returns -1 and start
             // becomes the key length minus one.
-            int start = json1.IndexOf("\"message\":\"") + "\"message\":\"".Length;
-            int end = json1.IndexOf("\"", start);
-            string msg = json1.Substring(start, end - start);
+            int start = responseText.IndexOf("\"message\":\"") + "\"message\":\"".Length;
+            int end = responseText.IndexOf("\"", start);
+            string msg = responseText.Substring(start, end - start);
 
           
             EasyUI.Toast.Toast.Show(msg, 1.5f);        // 1.5 sec toast
@@ -259,20 +258,20 @@ public class PlayManager : MonoBehaviour
             loaddingPage.SetActive(false);
         }
     }
-    public void ManageBetButtons(bool res)
+    public void ManageBetButtons(bool interactable)
     {
         // Enable/disable bet value buttons safely
         for (int i = 0; i < betValueButtons.Count; i++)
         {
             // Only changes buttons whose state differs, so unchanged buttons are not rewritten.
-            if (betValueButtons[i].interactable != res)
-                betValueButtons[i].interactable = res;
+            if (betValueButtons[i].interactable != interactable)
+                betValueButtons[i].interactable = interactable;
         }
         // The cancel button follows the OK button and is only updated when OK changes state.
-        if (betOkButton.interactable != res)
+        if (betOkButton.interactable != interactable)
         {
-            betOkButton.interactable = res;
-            cancelBetButton.interactable = res;
+            betOkButton.interactable = interactable;
+            cancelBetButton.interactable = interactable;
         }
     }
 
@@ -280,9 +279,9 @@ public class PlayManager : MonoBehaviour
     {   
         SoundManager.instance.PlayClick();
 
-            QuitPopup popupPrefab =  Instantiate(GS.instance.quitPopup, this.transform);
+            QuitPopup popup =  Instantiate(GS.instance.quitPopup, this.transform);
         // isExit is set before the popup's Start runs, so its Yes button loads the Dash scene.
-        popupPrefab.isExit = true;
+        popup.isExit = true;
     }
     public void OnTakeClicked()
     {   
@@ -416,9 +415,7 @@ public class PlayManager : MonoBehaviour
 
             // API JSON parse
             WinningBalanceResponse data = JsonUtility.FromJson<WinningBalanceResponse>(www.downloadHandler.text);
-            // Goes through a string so the balance is parsed as long; this throws if the value is
-            // not an integer.
-            winningCoinsText.text = FormatNumber(long.Parse(data.data.pendingWinningCoins.ToString()));
+            winningCoinsText.text = FormatNumber(data.data.pendingWinningCoins);
         }
         else
         {
