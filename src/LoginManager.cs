@@ -72,11 +72,11 @@ public class LoginManager : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
-        cleareFilds();
+        ClearFields();
         ClearErrors();
     }
 
-    void cleareFilds()
+    void ClearFields()
     {
         accountInput.text = "";
         passwordInput.text = "";

@@ -74,10 +74,10 @@ public class RegistrationManager : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
-        cleareFilds();
+        ClearFields();
         ClearErrors();
     }
-void cleareFilds()
+void ClearFields()
     {   
         mobileInput.text = "";
         emailInput.text = "";
