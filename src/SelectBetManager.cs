@@ -56,13 +56,13 @@ public class SelectBetManager : MonoBehaviour
     }
 
     /// <summary>
-    /// z indexes both betAmount and betButtons, which Start fills one-to-one.
+    /// The index is into both betAmount and betButtons, which Start fills one-to-one.
     /// </summary>
-    public void selectButton(int z)
+    public void selectButton(int index)
     {
-        Debug.Log("Selected Button Index: " + z);
+        Debug.Log("Selected Button Index: " + index);
 
-        betValue = betAmount[z];
+        betValue = betAmount[index];
 
         UpdateBetLabel();
 
@@ -70,7 +70,7 @@ public class SelectBetManager : MonoBehaviour
         {
             betButtons[i].GetComponent<Image>().sprite = yellowBtn;
         }
-        betButtons[z].GetComponent<Image>().sprite = greenBtn;
+        betButtons[index].GetComponent<Image>().sprite = greenBtn;
     }
 
     // ------------------ Button Events ------------------ //
@@ -162,8 +162,7 @@ public class SelectBetManager : MonoBehaviour
         // A zero or negative value leaves the previous bet text unchanged.
         if (betValue > 0)
         {
-            int finalBet = betValue;
-            playManager.BetText.text = finalBet.ToString();
+            playManager.BetText.text = betValue.ToString();
         }
         gameObject.SetActive(false);
         errorText.text = "";

@@ -65,22 +65,22 @@ public class WheelManager : MonoBehaviour
         SoundManager.instance.PlayClick();
         // New stake = chip amount plus the number's displayed stake, e.g. 50 + 100 = 150;
         // int.Parse throws if either text is not a whole number.
-        int totleBetAmount = int.Parse(PlayManager.instance.BetText.text.ToString().Trim())+int.Parse(betAmountText[i].text.ToString().Trim());
-        betAmountText[i].text = totleBetAmount.ToString();
+        int totalBetAmount = int.Parse(PlayManager.instance.BetText.text.Trim())+int.Parse(betAmountText[i].text.Trim());
+        betAmountText[i].text = totalBetAmount.ToString();
         // Search if bidNumber already exists
         BetData existingBet = betDatas.Find(x => x.bidNumber == i);
         BetButtons[i].image.sprite = GreenBtn;
         // Keeps one BetData per number; amount holds the running stake, not the increment.
         if (existingBet != null)
         {
-            existingBet.amount = totleBetAmount; // update amount
+            existingBet.amount = totalBetAmount; // update amount
             Debug.Log("Updated BetData for index: " + i);
         }
         else
         {
             BetData newBet = new BetData();
             newBet.bidNumber = i;
-            newBet.amount = totleBetAmount;
+            newBet.amount = totalBetAmount;
             betDatas.Add(newBet);
             Debug.Log("Added new BetData for index: " + i);
         }
