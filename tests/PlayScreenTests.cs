@@ -132,7 +132,7 @@ public class PlayScreenTests : GameTest
         Assert.Equal(162f, Obj("WheelImage").transform.localEulerAngles.z, 1);
         Assert.True(play.isCanBet);
         Assert.True(Get<Button>("Bet5").interactable);
-        Assert.Equal("4", Text("LastWin0"));
+        Assert.Equal(Server.WinningNumber.ToString(), Text("LastWin0"));
         Assert.Equal("yellow", Sprite("Bet2"));
     }
 
@@ -143,7 +143,7 @@ public class PlayScreenTests : GameTest
         PlayerPrefs.SetInt("CurrentBetAmount", 10);
         Run("click PlayButton");
         WaitFor("New Round");
-        Run("click Bet4", "click OkButton");
+        Run("click Bet" + Server.WinningNumber, "click OkButton");
         WaitFor("You Won!");
         Assert.True(Until(() => Text("WinningCoins") == "90"), Screen);
         Assert.Equal(1, Count("Sound: win"));
